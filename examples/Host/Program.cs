@@ -45,7 +45,7 @@ namespace Host
                 if (cmbPreset.SelectedIndex >= 0)
                     Props.set(PN.PresetValue.ToString(), cmbPreset.SelectedIndex);
             };
-            var btnBurn = new Button { Name = "btnBurn", Text = "Convert", Bounds = new Rectangle(680, 360, 70, 25) };
+            var btnBurn = new Button { Name = "btnBurn", Text = "Convert", Bounds = new Rectangle(678, 360, 78, 25) };
             btnBurn.Click += delegate
             {
                 Plugin.DoAction(ACT.BURN_DVD, this, null, null);

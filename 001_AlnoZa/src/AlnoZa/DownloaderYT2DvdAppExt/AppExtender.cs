@@ -191,7 +191,7 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 				case AppFxApi.Defs.PN.CREATE_DVD:
 					return burnButtonCliced;
 				case AppFxApi.Defs.PN.DVD_BURN_SIZE:
-					return myworker.NEZCDP5Cp();
+					return myworker.CloseWhenDone;
 				case AppFxApi.Defs.PN.OUTPUT_DIR:
 					return OutputDir;
 				default:
@@ -278,10 +278,10 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 			myworker = new DvdCreationWorker(Log);
 			myworker.Complete += myworker_Complete;
 			FormProgress progress = GetFormProgreeDialog();
-			myworker.yORfJ4DXU(OutputDir);
-			myworker.DaHPcq3Wb(provider.getInt(AppFxApi.Defs.PN.DVD_bin_type.ToString()));
-			myworker.U0mpUUHD9(provider.getBool(AppFxApi.Defs.PN.DVD_BURN_SIZE.ToString()));
-			myworker.LbSimIMAC(provider.getBool(AppFxApi.Defs.PN.DVD_AUTO_BURN.ToString()));
+			myworker.OutputDirectory = OutputDir;
+			myworker.AfterCreationAction = provider.getInt(AppFxApi.Defs.PN.DVD_bin_type.ToString());
+			myworker.CloseWhenDone = provider.getBool(AppFxApi.Defs.PN.DVD_BURN_SIZE.ToString());
+			myworker.PlaySoundOnFinish = provider.getBool(AppFxApi.Defs.PN.DVD_AUTO_BURN.ToString());
 			// Files is stored before the conversion starts so that myworker_Complete deletes
 			// exactly this run's inputs.
 			Files = files;
