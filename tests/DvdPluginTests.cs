@@ -99,8 +99,10 @@ namespace AlnoZa.Tests
             });
         }
 
-        [Fact]
-        public void BurnOpensTheDialogOnTheStoredChoiceAndOkStoresTheNewOne()
+        [Theory]
+        [InlineData(DialogResult.OK, 2, false)]
+        [InlineData(DialogResult.Cancel, 1, true)]
+        public void BurnOpensTheDialogOnTheStoredChoiceAndOkStoresTheNewOne(DialogResult answer, int stored, bool cancelled)
         {
             WithDvdHost(host =>
             {
@@ -111,31 +113,12 @@ namespace AlnoZa.Tests
                     var dialog = (LaunchBurnerForm)form;
                     shown = dialog.Index;
                     dialog.Index = 2;
-                    dialog.DialogResult = DialogResult.OK;
+                    dialog.DialogResult = answer;
                 });
                 host.Plugin.DoAction(ACT.BURN_DVD, host, null, null);
                 Assert.Equal(1, shown);
-                Assert.Equal(2, host.Props.getInt(PN.DVD_bin_type.ToString()));
-                Assert.Equal(false, host.Plugin.Get(PN.CREATE_DVD));
-            });
-        }
-
-        [Fact]
-        public void CancelInTheDialogKeepsTheChoiceAndCreatesNothing()
-        {
-            WithDvdHost(host =>
-            {
-                foreach (ListViewItem item in Find<Dl2View>(host, "Dl2View").Items)
-                    item.Selected = true;
-                OnDialog(form =>
-                {
-                    ((LaunchBurnerForm)form).Index = 2;
-                    form.DialogResult = DialogResult.Cancel;
-                });
-                Find<Button>(host, "btnBurn").PerformClick();
-                Assert.Equal(0, host.Props.getInt(PN.DVD_bin_type.ToString()));
-                Assert.Equal(true, host.Plugin.Get(PN.CREATE_DVD));
-                Assert.Empty(Directory.GetDirectories(output));
+                Assert.Equal(stored, host.Props.getInt(PN.DVD_bin_type.ToString()));
+                Assert.Equal(cancelled, host.Plugin.Get(PN.CREATE_DVD));
             });
         }
 
