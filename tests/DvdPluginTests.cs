@@ -51,6 +51,12 @@ namespace AlnoZa.Tests
             }, output, videos);
         }
 
+        private static void SelectAllFiles(HostForm host)
+        {
+            foreach (ListViewItem item in Find<Dl2View>(host, "Dl2View").Items)
+                item.Selected = true;
+        }
+
         private static string[] Lines(FormProgress progress)
         {
             return progress.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
@@ -92,8 +98,7 @@ namespace AlnoZa.Tests
         {
             WithDvdHost(host =>
             {
-                foreach (ListViewItem item in Find<Dl2View>(host, "Dl2View").Items)
-                    item.Selected = true;
+                SelectAllFiles(host);
                 Assert.Equal(5242880f, host.Controls.OfType<DiscSizeBar>().Single().Value);
                 Assert.Contains(host.Controls.OfType<Label>(), label => label.Text == "5.00 MB");
             });
@@ -128,8 +133,7 @@ namespace AlnoZa.Tests
             var sources = videos.Select(File.ReadAllBytes).ToArray();
             WithDvdHost(host =>
             {
-                foreach (ListViewItem item in Find<Dl2View>(host, "Dl2View").Items)
-                    item.Selected = true;
+                SelectAllFiles(host);
                 OnDialog(form =>
                 {
                     ((LaunchBurnerForm)form).Index = 2;

@@ -79,7 +79,7 @@ namespace AlnoZa.DialogForms
         {
             OnUi(() =>
             {
-                progressBar.Value = (int)Math.Max(0, Math.Min(100, percent));
+                progressBar.Value = BarValue(percent);
                 if (ShowProgressInCaption)
                     Text = string.Format("{0:0}% - {1}", percent, title);
             });
@@ -87,7 +87,12 @@ namespace AlnoZa.DialogForms
 
         public void SetTotalProgress(double percent)
         {
-            OnUi(() => totalBar.Value = (int)Math.Max(0, Math.Min(100, percent)));
+            OnUi(() => totalBar.Value = BarValue(percent));
+        }
+
+        private static int BarValue(double percent)
+        {
+            return (int)Math.Max(0, Math.Min(100, percent));
         }
 
         public void AddProcessString(ProcessingString line, bool replaceLast)
