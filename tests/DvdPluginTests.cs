@@ -146,6 +146,7 @@ namespace AlnoZa.Tests
                 string dvdDir = (string)host.Plugin.Get(PN.OUTPUT_DIR);
                 Assert.Equal(output, Path.GetDirectoryName(dvdDir.Replace('\\', '/')));
                 Assert.StartsWith("DVD (", Path.GetFileName(dvdDir.Replace('\\', '/')));
+                Assert.DoesNotContain(":", Path.GetFileName(dvdDir.Replace('\\', '/')));
                 Assert.Equal(new[] { dvdDir, CommonData.DVDVideoCreation, CommonData.ConversionCompleteSuccessful }, Lines(progress));
                 Assert.Equal(sources[0], File.ReadAllBytes(Vob(dvdDir, 1)));
                 Assert.Equal(sources[1], File.ReadAllBytes(Vob(dvdDir, 2)));
@@ -220,7 +221,7 @@ namespace AlnoZa.Tests
                 while (DateTime.Now.Millisecond > 500)
                     Thread.Sleep(20);
                 var now = DateTime.Now;
-                string dated = Path.Combine(output, string.Format("DVD ({0} {1})", now.ToShortDateString().Replace('/', '_'), now.ToLongTimeString()));
+                string dated = Path.Combine(output, string.Format("DVD ({0} {1})", now.ToShortDateString().Replace('/', '_'), now.ToLongTimeString().Replace(':', '_')));
                 host.Props.set(PN.OUTPUT_DIR.ToString(), dated);
                 Convert(host, videos, 0);
                 Assert.Equal(output, Path.GetDirectoryName(((string)host.Plugin.Get(PN.OUTPUT_DIR)).Replace('\\', '/')));

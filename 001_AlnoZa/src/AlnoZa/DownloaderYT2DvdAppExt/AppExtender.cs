@@ -362,7 +362,7 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 			DateTime now = DateTime.Now;
 			string dateNow = now.ToShortDateString();
 			string timeNow = now.ToLongTimeString();
-			string invalidChars = "/*&@*\\";
+			string invalidChars = "/*&@:\\";
 			char[] chars = invalidChars.ToCharArray();
 			for (int i = 0; i < chars.Length; i++)
 			{
