@@ -245,13 +245,13 @@ namespace AlnoZa.Tests
         }
 
         [Fact]
-        public void AnEngineFailureShowsTheErrorLine()
+        public void AnEngineFailureShowsTheErrorLineAndKeepsTheSources()
         {
             WithDvdHost(host =>
             {
-                host.Props.set(PN.KEEP_SOURCE_FILES.ToString(), true);
                 var progress = Convert(host, new[] { videos[0], Path.Combine(dir, "missing.mp4") }, 0);
                 Assert.Equal(new[] { (string)host.Plugin.Get(PN.OUTPUT_DIR), CommonData.ConversionError }, Lines(progress));
+                Assert.True(File.Exists(videos[0]));
             });
         }
 

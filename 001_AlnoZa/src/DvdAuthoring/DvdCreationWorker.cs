@@ -103,6 +103,14 @@ namespace DvdAuthoring
       }
     }
 
+    public bool Success
+    {
+      get
+      {
+        return success;
+      }
+    }
+
     public int StartConversion(IList<string> filesToCreateDVD, Preset preset)
     {
       this.preset = preset;

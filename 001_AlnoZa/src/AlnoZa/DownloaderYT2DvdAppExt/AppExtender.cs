@@ -290,13 +290,13 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 		}
 
 		/// <summary>
-		/// Deletes the source files after the run unless KEEP_SOURCE_FILES is set. Paths that no
-		/// longer exist are skipped. A file that fails to delete is left in place, and the loop
-		/// moves on to the next file.
+		/// Deletes the source files after a successful run unless KEEP_SOURCE_FILES is set. Paths
+		/// that no longer exist are skipped. A file that fails to delete is left in place, and the
+		/// loop moves on to the next file.
 		/// </summary>
 		private void myworker_Complete(object sender, RunWorkerCompletedEventArgs e)
 		{
-			if (provider.getBool(AppFxApi.Defs.PN.KEEP_SOURCE_FILES.ToString()))
+			if (!myworker.Success || provider.getBool(AppFxApi.Defs.PN.KEEP_SOURCE_FILES.ToString()))
 			{
 				return;
 			}
