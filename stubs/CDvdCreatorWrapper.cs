@@ -76,7 +76,7 @@ namespace AlnoZa.DVSDVDCreator
             cancelled = true;
         }
 
-        /// <summary>Status 6 with error code 2 and an exception tell of an input that can't be read.</summary>
+        /// <summary>Status 6 with error code 2 tells of an input that can't be read; the run stops there.</summary>
         public static void wr_start()
         {
             string videoTs = Path.Combine(outputDirectory, "VIDEO_TS");
@@ -91,10 +91,10 @@ namespace AlnoZa.DVSDVDCreator
                 {
                     data = File.ReadAllBytes(movie.File);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     status(6, 2);
-                    throw new IOException("Cannot read " + movie.File, e);
+                    return;
                 }
                 File.WriteAllBytes(Path.Combine(videoTs, string.Format("VTS_{0:00}_1.VOB", i + 1)), data);
                 titles.AppendFormat("Title {0}: {1}x{2} {3} fps {4} bit/s, audio format {5} {6} bit/s {7} Hz {8} channels, PAL {9}\r\n",

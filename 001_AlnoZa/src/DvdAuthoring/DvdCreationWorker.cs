@@ -235,8 +235,8 @@ namespace DvdAuthoring
       }
 
       // A cancelled run leaves success false, and OnWorkFinished then returns without a sound or a
-      // result line.
-      if (cancelled)
+      // result line. A failure that the engine reported through its status during the run stands.
+      if (cancelled || resultMessage == CommonData.ConversionError)
       {
         return;
       }
