@@ -73,6 +73,15 @@ namespace AlnoZa.Tests
             return progress;
         }
 
+        /// <summary>The name the plug-in gives a run's folder in this second; waits for the second's first half.</summary>
+        private static string DatedName()
+        {
+            while (DateTime.Now.Millisecond > 500)
+                Thread.Sleep(20);
+            var now = DateTime.Now;
+            return string.Format("DVD ({0} {1})", now.ToShortDateString().Replace('/', '_'), now.ToLongTimeString().Replace(':', '_'));
+        }
+
         private static string Vob(string dvdDir, int title)
         {
             return Path.Combine(dvdDir, "VIDEO_TS", string.Format("VTS_{0:00}_1.VOB", title));
@@ -218,13 +227,22 @@ namespace AlnoZa.Tests
         {
             WithDvdHost(host =>
             {
-                while (DateTime.Now.Millisecond > 500)
-                    Thread.Sleep(20);
-                var now = DateTime.Now;
-                string dated = Path.Combine(output, string.Format("DVD ({0} {1})", now.ToShortDateString().Replace('/', '_'), now.ToLongTimeString().Replace(':', '_')));
+                string dated = Path.Combine(output, DatedName());
                 host.Props.set(PN.OUTPUT_DIR.ToString(), dated);
                 Convert(host, videos, 0);
                 Assert.Equal(output, Path.GetDirectoryName(((string)host.Plugin.Get(PN.OUTPUT_DIR)).Replace('\\', '/')));
+            });
+        }
+
+        [Fact]
+        public void WhenTheTempFolderCannotBeMadeTheDvdStays()
+        {
+            WithDvdHost(host =>
+            {
+                string dvdDir = Directory.CreateDirectory(Path.Combine(output, DatedName())).FullName;
+                File.WriteAllText(Path.Combine(dvdDir, "alone"), "");
+                Convert(host, videos, 0);
+                Assert.True(File.Exists(Vob(dvdDir, 1)));
             });
         }
 

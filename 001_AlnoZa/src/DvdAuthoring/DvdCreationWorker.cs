@@ -224,10 +224,11 @@ namespace DvdAuthoring
       {
         try
         {
-          // This deletes the temporary folder recursively, and after the fallback above that
-          // folder is the output directory, so the authored result is removed as well. Errors are
-          // ignored so that cleanup never hides the outcome of the run.
-          Directory.Delete(randomPath, true);
+          // This deletes the temporary folder recursively, unless the fallback above made it the
+          // output directory, which holds the authored result. Errors are ignored so that cleanup
+          // never hides the outcome of the run.
+          if (randomPath != OutputDirectory)
+            Directory.Delete(randomPath, true);
         }
         catch (Exception)
         {
