@@ -114,9 +114,9 @@ namespace AlnoZa.Tests
         }
 
         [Theory]
-        [InlineData(DialogResult.OK, 2, false)]
-        [InlineData(DialogResult.Cancel, 1, true)]
-        public void BurnOpensTheDialogOnTheStoredChoiceAndOkStoresTheNewOne(DialogResult answer, int stored, bool cancelled)
+        [InlineData(DialogResult.OK, 2, true)]
+        [InlineData(DialogResult.Cancel, 1, false)]
+        public void BurnOpensTheDialogOnTheStoredChoiceAndOkStoresTheNewOne(DialogResult answer, int stored, bool createDvd)
         {
             WithDvdHost(host =>
             {
@@ -132,7 +132,7 @@ namespace AlnoZa.Tests
                 host.Plugin.DoAction(ACT.BURN_DVD, host, null, null);
                 Assert.Equal(1, shown);
                 Assert.Equal(stored, host.Props.getInt(PN.DVD_bin_type.ToString()));
-                Assert.Equal(cancelled, host.Plugin.Get(PN.CREATE_DVD));
+                Assert.Equal(createDvd, host.Plugin.Get(PN.CREATE_DVD));
             });
         }
 

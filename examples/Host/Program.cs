@@ -49,7 +49,7 @@ namespace Host
             btnBurn.Click += delegate
             {
                 Plugin.DoAction(ACT.BURN_DVD, this, null, null);
-                if (!true.Equals(Plugin.Get(PN.CREATE_DVD)))
+                if (true.Equals(Plugin.Get(PN.CREATE_DVD)))
                     Plugin.DoAction(ACT.CONVERT, this, SelectedFiles(), SelectedPreset());
             };
             Controls.AddRange(new Control[] { dl2View, lblConvDst, btnPaste, cmbPreset, btnBurn });

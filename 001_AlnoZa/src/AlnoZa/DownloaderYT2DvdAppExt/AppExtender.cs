@@ -228,10 +228,10 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 			mb.Index = provider.getInt(AppFxApi.Defs.PN.DVD_bin_type.ToString());
 			if (mb.ShowDialog() == DialogResult.Cancel)
 			{
-				burnButtonCliced = true;
+				burnButtonCliced = false;
 				return;
 			}
-			burnButtonCliced = false;
+			burnButtonCliced = true;
 			provider.set(AppFxApi.Defs.PN.DVD_bin_type.ToString(), mb.Index);
 		}
 
