@@ -88,9 +88,11 @@ namespace AlnoZa.Tests
                 host.Plugin.DoAction(ACT.MAINFORM_LOAD_COMPLETED, host, null, null);
                 Assert.False(categories.Enabled);
 
+                int left = categories.Left;
                 presetList.Top += 40;
                 host.Width += 20;
                 Assert.Equal(presetList.Top, categories.Top);
+                Assert.Equal(left, categories.Left);
             });
         }
 

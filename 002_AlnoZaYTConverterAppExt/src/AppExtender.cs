@@ -136,9 +136,9 @@ namespace AlnoZa.YTConverterAppExt
             // right. Example: paste button at Left 10 with Width 80 gives Left 105; with the
             // preset list at Left 350, the Width is 350 - 105 - 10 = 235.
             cmbCategory.Width = cmbPreset.Left - cmbCategory.Left - 10;
-            // With no anchor the dropdown does not follow resizes by itself, so the SizeChanged
-            // handler realigns its Top.
-            cmbCategory.Anchor = AnchorStyles.None;
+            // Anchored top and left, the dropdown does not follow resizes by itself, so the
+            // SizeChanged handler realigns its Top.
+            cmbCategory.Anchor = AnchorStyles.Top | AnchorStyles.Left;
             cmbCategory.DropDownStyle = ComboBoxStyle.DropDownList;
 
             cmbCategory.SelectedIndexChanged += new EventHandler(cmbCategory_SelectedIndexChanged);
