@@ -128,7 +128,7 @@ namespace AlnoZa.Utils
                                 uint visible = 1;
                                 try
                                 {
-                                    String adsVisible = reader.ReadElementContentAsString();
+                                    String adsVisible = reader.ReadString();
                                     uint.TryParse(adsVisible, out visible);
                                     sum += adsVisible.GetHashCode();
                                 }
@@ -143,7 +143,7 @@ namespace AlnoZa.Utils
                                 uint showVpnOffer = 1;
                                 try
                                 {
-                                    String showVpnOfferStr = reader.ReadElementContentAsString();
+                                    String showVpnOfferStr = reader.ReadString();
                                     uint.TryParse(showVpnOfferStr, out showVpnOffer);
                                     sum += showVpnOfferStr.GetHashCode();
                                 }
@@ -157,7 +157,7 @@ namespace AlnoZa.Utils
                             {
                                 try
                                 {
-                                    checkSum = reader.ReadElementContentAsLong();
+                                    checkSum = XmlConvert.ToInt64(reader.ReadString());
                                     hasCs = true;
                                 }
                                 catch (Exception exception)
@@ -169,7 +169,7 @@ namespace AlnoZa.Utils
                             {
                                 try
                                 {
-                                    String rotIntStr = reader.ReadElementContentAsString();
+                                    String rotIntStr = reader.ReadString();
                                     Int32.TryParse(rotIntStr, out rotationPeriodInSec);
                                     sum += rotIntStr.GetHashCode();
                                 }
@@ -222,10 +222,12 @@ namespace AlnoZa.Utils
                                 if (widthInt == 728 && heightInt == 90)
                                 {
                                     bannerLinks.Add(String.IsNullOrEmpty(image) ? new CommonAdsUrl(sumCs, csCs, urlStr, fr, LinkType.Big, lang, rotated) : new BrareniaUrl(sumCs, csCs, urlStr, image, fr, LinkType.Big, lang, rotated));
+                                    bigBannerLinks.Add(urlStr);
                                 }
                                 else if (widthInt == 468 && heightInt == 60)
                                 {
                                     bannerLinks.Add(String.IsNullOrEmpty(image) ? new CommonAdsUrl(sumCs, csCs, urlStr, fr, LinkType.Small, lang, rotated) : new BrareniaUrl(sumCs, csCs, urlStr, image, fr, LinkType.Small, lang, rotated));
+                                    smallBannerLinks.Add(urlStr);
                                 }
                             }
                             else if (reader.Name.Equals(BlackList_PN))
@@ -241,10 +243,11 @@ namespace AlnoZa.Utils
                 }
                 reader.Close();
 
-                if (hasCs && sum != checkSum && SendWebBrowserErrorLog != null)
+                if (hasCs && sum != checkSum)
                 {
                     adsVisible = false;
-                    SendWebBrowserErrorLog("Failed to read ads.xml");
+                    if (SendWebBrowserErrorLog != null)
+                        SendWebBrowserErrorLog("Failed to read ads.xml");
                     return;
                 }
 
@@ -257,6 +260,8 @@ namespace AlnoZa.Utils
             catch (Exception exception)
             {
                 LastError = exception;
+                if (reader != null)
+                    reader.Close();
                 if (SendWebBrowserErrorLog != null)
                     SendWebBrowserErrorLog("Failed to read ads.xml");
             }
@@ -475,7 +480,7 @@ namespace AlnoZa.Utils
             {
                 if (reader.NodeType == XmlNodeType.Element && reader.Name.Equals(UrlPattern_PN))
                 {
-                    String pattern = reader.ReadElementContentAsString();
+                    String pattern = reader.ReadString();
                     if (!String.IsNullOrEmpty(pattern))
                     {
                         blackListPatterns.Add(pattern);
