@@ -182,6 +182,9 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 			// size bar.
 			Dl2View.Height = Dl2View.Height - 65;
 			lblConvDst.Top = lblConvDst.Top - 65;
+			// Cleared once the move is done, so the guard above keeps the later call (ModifyForm,
+			// then INITIALIZED) from moving them again.
+			Controls = null;
 		}
 
 		public override object Get(AppFxApi.Defs.PN name)
@@ -373,14 +376,15 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 		}
 
 		/// <summary>
-		/// The parentheses become '.', which in a regex matches any single character.
+		/// The parentheses become '.', which in a regex matches any single character, and each run
+		/// of digits matches any digits.
 		/// </summary>
 		private string GetDateTimePattern()
 		{
 			string name = GetDateTimeName();
 			name = name.Replace('(', '.');
 			name = name.Replace(')', '.');
-			string digitPattern = @"\([0-9]{8}\)";
+			string digitPattern = "[0-9]+";
 			Regex regex = new Regex(digitPattern);
 			string pattern = regex.Replace(name, digitPattern);
 			return pattern;
