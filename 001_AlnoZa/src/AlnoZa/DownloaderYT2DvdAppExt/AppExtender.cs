@@ -27,13 +27,13 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 		private Button btnBurn;
 		private Label lbl3;
 		private Label lblConvDst;
-		private Label discFrom;
+		private Label lblOccupiedSpace;
 		private Label SelectedFilesSize;
 		private Label lblDvd;
 		private Label lblDvdDl;
 		private DiscSizeBar discSizeBar;
 		private DvdCreationWorker myworker;
-		private bool burnButtonCliced;
+		private bool burnButtonClicked;
 
 		public AppExtender() : base()
 		{
@@ -72,7 +72,7 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 						break;
 					case AppFxApi.Defs.ACT.INITIALIZED:
 						btnBurn.Text = CommonData.CreateDVD;
-						discFrom.Text = CommonData.OccupiedSpace;
+						lblOccupiedSpace.Text = CommonData.OccupiedSpace;
 						MoveControlsUp();
 						break;
 					case AppFxApi.Defs.ACT.BURN_DVD:
@@ -98,9 +98,9 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 			return res;
 		}
 
-		private FormProgress GetFormProgreeDialog()
+		private FormProgress GetFormProgressDialog()
 		{
-			FormProgress progress = new FormProgress(new FormProgress.StopProgressHandler(StopWork), parentMainForm, YTConverterAppExt.AppExtender.Log);
+			FormProgress progress = new FormProgress(new FormProgress.StopProgressHandler(StopWork), parentMainForm, Log);
 			progress.ShowProgressInCaption = true;
 			progress.Icon = parentMainForm.Icon;
 			progress.DisplayMode = ProgressDisplayMode.SubProgressMode;
@@ -128,21 +128,21 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 				discSizeBar = new DiscSizeBar(false);
 				parentMainForm.Controls.Add(discSizeBar);
 				// The bar sits 25 pixels above the paste button. The labels below take their
-				// positions from the bar and from discFrom, so this creation order matters.
+				// positions from the bar and from lblOccupiedSpace, so this creation order matters.
 				discSizeBar.Location = new Point(btnPaste.Left, btnPaste.Top - 25 - discSizeBar.Height);
 				discSizeBar.Width = discSizeBar.Width + 10;
 				discSizeBar.Anchor = AnchorStyles.Bottom;
 
-				discFrom = new Label();
-				discFrom.Text = CommonData.OccupiedSpace;
-				discFrom.Location = new Point(btnPaste.Left - 3, discSizeBar.Top - discFrom.Height + 3);
-				discFrom.Anchor = AnchorStyles.Bottom;
-				discFrom.AutoSize = true;
-				parentMainForm.Controls.Add(discFrom);
+				lblOccupiedSpace = new Label();
+				lblOccupiedSpace.Text = CommonData.OccupiedSpace;
+				lblOccupiedSpace.Location = new Point(btnPaste.Left - 3, discSizeBar.Top - lblOccupiedSpace.Height + 3);
+				lblOccupiedSpace.Anchor = AnchorStyles.Bottom;
+				lblOccupiedSpace.AutoSize = true;
+				parentMainForm.Controls.Add(lblOccupiedSpace);
 
 				SelectedFilesSize = new Label();
-				// Called only after discFrom exists, because UpdateSizeLabel positions itself from
-				// it.
+				// Called only after lblOccupiedSpace exists, because UpdateSizeLabel positions itself
+				// from it.
 				UpdateSizeLabel(0f);
 				SelectedFilesSize.Anchor = AnchorStyles.Bottom;
 				parentMainForm.Controls.Add(SelectedFilesSize);
@@ -150,14 +150,14 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 				lblDvd = new Label();
 				lblDvd.Text = CommonData.Dvd;
 				// The DVD and DVD DL captions are laid out 235 pixels apart, in a row after
-				// discFrom.
-				lblDvd.Location = new Point(discFrom.Left + discFrom.Width + 235, discFrom.Top);
+				// lblOccupiedSpace.
+				lblDvd.Location = new Point(lblOccupiedSpace.Left + lblOccupiedSpace.Width + 235, lblOccupiedSpace.Top);
 				lblDvd.Anchor = AnchorStyles.Bottom;
 				parentMainForm.Controls.Add(lblDvd);
 
 				lblDvdDl = new Label();
 				lblDvdDl.Text = CommonData.DvdDl;
-				lblDvdDl.Location = new Point(lblDvd.Left + lblDvd.Width + 235, discFrom.Top);
+				lblDvdDl.Location = new Point(lblDvd.Left + lblDvd.Width + 235, lblOccupiedSpace.Top);
 				lblDvdDl.Anchor = AnchorStyles.Bottom;
 				parentMainForm.Controls.Add(lblDvdDl);
 
@@ -192,7 +192,7 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 			switch (name)
 			{
 				case AppFxApi.Defs.PN.CREATE_DVD:
-					return burnButtonCliced;
+					return burnButtonClicked;
 				case AppFxApi.Defs.PN.DVD_BURN_SIZE:
 					return myworker.CloseWhenDone;
 				case AppFxApi.Defs.PN.OUTPUT_DIR:
@@ -203,39 +203,39 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 			return null;
 		}
 
-		public void UpdateSizeDisplay(float sizeInKb)
+		public void UpdateSizeDisplay(float sizeInBytes)
 		{
 			if (discSizeBar != null)
 			{
-				discSizeBar.Value = sizeInKb;
+				discSizeBar.Value = sizeInBytes;
 			}
-			UpdateSizeLabel(sizeInKb);
+			UpdateSizeLabel(sizeInBytes);
 		}
 
 		/// <summary>
 		/// The value is divided by 1024 twice, so 5242880 shows as "5.00 MB".
 		/// </summary>
-		private void UpdateSizeLabel(float n)
+		private void UpdateSizeLabel(float sizeInBytes)
 		{
-			SelectedFilesSize.Text = string.Format("{0:0.00} MB", n / 1024f / 1024f);
-			// The label is placed just right of discFrom, so discFrom must already be created and
-			// sized.
-			SelectedFilesSize.Location = new Point(discFrom.Left + discFrom.Width + 5, discFrom.Top);
+			SelectedFilesSize.Text = string.Format("{0:0.00} MB", sizeInBytes / 1024f / 1024f);
+			// The label is placed just right of lblOccupiedSpace, so lblOccupiedSpace must already
+			// be created and sized.
+			SelectedFilesSize.Location = new Point(lblOccupiedSpace.Left + lblOccupiedSpace.Width + 5, lblOccupiedSpace.Top);
 		}
 
 		private void ChooseBurner()
 		{
-			LaunchBurnerForm mb = new LaunchBurnerForm();
+			LaunchBurnerForm dialog = new LaunchBurnerForm();
 			// The dialog opens on the stored burner choice. The new choice is saved only when the
 			// dialog is not cancelled.
-			mb.Index = provider.getInt(AppFxApi.Defs.PN.DVD_bin_type.ToString());
-			if (mb.ShowDialog() == DialogResult.Cancel)
+			dialog.Index = provider.getInt(AppFxApi.Defs.PN.DVD_bin_type.ToString());
+			if (dialog.ShowDialog() == DialogResult.Cancel)
 			{
-				burnButtonCliced = false;
+				burnButtonClicked = false;
 				return;
 			}
-			burnButtonCliced = true;
-			provider.set(AppFxApi.Defs.PN.DVD_bin_type.ToString(), mb.Index);
+			burnButtonClicked = true;
+			provider.set(AppFxApi.Defs.PN.DVD_bin_type.ToString(), dialog.Index);
 		}
 
 		/// <summary>
@@ -275,12 +275,12 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 				OutputDir = provider.getString(AppFxApi.Defs.PN.OUTPUT_DIR.ToString());
 				Log.Debug("Using the default output folder: " + OutputDir);
 			}
-			// The worker must exist before GetFormProgreeDialog, because that method hands the
+			// The worker must exist before GetFormProgressDialog, because that method hands the
 			// progress window to myworker. A new worker is made for each run, and its Complete
 			// handler is attached before any work starts.
 			myworker = new DvdCreationWorker(Log);
 			myworker.Complete += myworker_Complete;
-			FormProgress progress = GetFormProgreeDialog();
+			FormProgress progress = GetFormProgressDialog();
 			myworker.OutputDirectory = OutputDir;
 			myworker.AfterCreationAction = provider.getInt(AppFxApi.Defs.PN.DVD_bin_type.ToString());
 			myworker.CloseWhenDone = provider.getBool(AppFxApi.Defs.PN.DVD_BURN_SIZE.ToString());
@@ -386,8 +386,7 @@ namespace AlnoZa.DownloaderYT2DvdAppExt
 			name = name.Replace(')', '.');
 			string digitPattern = "[0-9]+";
 			Regex regex = new Regex(digitPattern);
-			string pattern = regex.Replace(name, digitPattern);
-			return pattern;
+			return regex.Replace(name, digitPattern);
 		}
     }
 }
