@@ -131,7 +131,7 @@ namespace DvdAuthoring
 
       // Waits up to about two seconds (100 polls of 20 ms) for the progress dialog to report
       // Ready, and stops early if there is no dialog at all.
-      for (int nPercent = 0; nPercent < 100; nPercent++)
+      for (int nPoll = 0; nPoll < 100; nPoll++)
       {
         Thread.Sleep(20);
         if (self.iprogress == null || self.iprogress.Ready)
@@ -152,7 +152,7 @@ namespace DvdAuthoring
       iprogress.AddProcessString(new ProcessingString(OutputDirectory, iprogress.GetColor(ProgressColorKind.Info)), false);
       iprogress.AddProcessString(new ProcessingString(CommonData.DVDVideoCreation, iprogress.GetColor(ProgressColorKind.Info), true), false);
 
-      string randomPath = System.IO.Path.Combine(OutputDirectory, "alone");
+      string tmpDirectory = Path.Combine(OutputDirectory, "alone");
 
       TDVSAudioStreamOptions audioStreamOptions = new TDVSAudioStreamOptions();
       audioStreamOptions.nFormatType = preset.AudioFormat;
@@ -173,53 +173,39 @@ namespace DvdAuthoring
       bool bIsPal = videoStreamOptions.dFrameRate == 25;
       CDvdCreatorWrapper.wr_setPal(bIsPal);
 
-      IEnumerator<string> enumerator = filesToCreateDvd.GetEnumerator();
-      try
+      foreach (string fileToCreateDVD in filesToCreateDvd)
       {
-        while (enumerator.MoveNext())
-        {
-          string fileToCreateDVD = enumerator.Current;
+        int nMovieId = 0;
+        // Minus one is passed as the output stream index for each movie, so every input gets the
+        // same video and audio settings from the preset.
+        int nOutVideo = -1;
+        int nOutAudio = -1;
 
-          int nMovieId = 0;
-          // Minus one is passed as the output stream index for each movie, so every input gets the
-          // same video and audio settings from the preset.
-          int nOutVideo = -1;
-          int nOutAudio = -1;
-
-          CDvdCreatorWrapper.wr_movieAdd(fileToCreateDVD, ref nMovieId);
-          CDvdCreatorWrapper.wr_addOutputVideoFormat(nMovieId, nOutVideo, videoStreamOptions);
-          CDvdCreatorWrapper.wr_addOutputAudioFormat(nMovieId, nOutAudio, audioStreamOptions);
-        }
-      }
-      finally
-      {
-        if (enumerator != null)
-          enumerator.Dispose();
+        CDvdCreatorWrapper.wr_movieAdd(fileToCreateDVD, ref nMovieId);
+        CDvdCreatorWrapper.wr_addOutputVideoFormat(nMovieId, nOutVideo, videoStreamOptions);
+        CDvdCreatorWrapper.wr_addOutputAudioFormat(nMovieId, nOutAudio, audioStreamOptions);
       }
 
       try
       {
         // If the temporary folder cannot be created, the output directory itself becomes the
         // temporary folder.
-        Directory.CreateDirectory(randomPath);
-        CDvdCreatorWrapper.wr_setTmpDirectory(randomPath);
+        Directory.CreateDirectory(tmpDirectory);
+        CDvdCreatorWrapper.wr_setTmpDirectory(tmpDirectory);
       }
       catch (Exception)
       {
-        randomPath = OutputDirectory;
-        CDvdCreatorWrapper.wr_setTmpDirectory(randomPath);
+        tmpDirectory = OutputDirectory;
+        CDvdCreatorWrapper.wr_setTmpDirectory(tmpDirectory);
       }
 
       CDvdCreatorWrapper.wr_setOutputDirectory(OutputDirectory);
 
       try
       {
-        try
-        {
-          CDvdCreatorWrapper.wr_start();
-        }
-        catch (Exception e) { OnError(e); return; }
+        CDvdCreatorWrapper.wr_start();
       }
+      catch (Exception e) { OnError(e); return; }
       finally
       {
         try
@@ -227,8 +213,8 @@ namespace DvdAuthoring
           // This deletes the temporary folder recursively, unless the fallback above made it the
           // output directory, which holds the authored result. Errors are ignored so that cleanup
           // never hides the outcome of the run.
-          if (randomPath != OutputDirectory)
-            Directory.Delete(randomPath, true);
+          if (tmpDirectory != OutputDirectory)
+            Directory.Delete(tmpDirectory, true);
         }
         catch (Exception)
         {
@@ -245,7 +231,7 @@ namespace DvdAuthoring
       resultMessage = CommonData.ConversionCompleteSuccessful;
     }
 
-    private void OnError(Exception n)
+    private void OnError(Exception exception)
     {
       // Removes the two lines added at the start of CreateDvd and puts back only the output
       // directory line.
@@ -257,7 +243,7 @@ namespace DvdAuthoring
       resultMessage = CommonData.ConversionError;
 
       if (Log.IsErrorEnabled)
-        Log.Error(String.Concat("TException: ", n.Message));
+        Log.Error("TException: " + exception.Message);
     }
 
     public override void Cancel()
@@ -274,21 +260,19 @@ namespace DvdAuthoring
     {
       try
       {
-        var n = filesToCreateDvd.GetEnumerator();
-        while (n.MoveNext())
+        foreach (string fileName in filesToCreateDvd)
         {
-          string fileName = n.Current;
           File.Delete(fileName);
         }
       }
       catch (Exception) { }
     }
 
-    private void OnWorkFinished(bool n, string o)
+    private void OnWorkFinished(bool succeeded, string message)
     {
       // When the run succeeded, CloseWhenDone is set and the action is 2, the dialog is hidden
       // without playing a sound or showing a result.
-      if (n && CloseWhenDone && AfterCreationAction == 2)
+      if (succeeded && CloseWhenDone && AfterCreationAction == 2)
       {
         iprogress.HideAndClear();
         return;
@@ -301,11 +285,11 @@ namespace DvdAuthoring
 
       if (PlaySoundOnFinish)
       {
-        Functions.PlayFinishSound(n ? Functions.FinishSound.Success : Functions.FinishSound.Error);
+        Functions.PlayFinishSound(succeeded ? Functions.FinishSound.Success : Functions.FinishSound.Error);
       }
 
-      (iprogress as FormProgress).AddProcessString(o, n ? FormProgress.CommonIcons.OK : FormProgress.CommonIcons.Error,
-        iprogress.GetColor(n ? ProgressColorKind.Normal : ProgressColorKind.Warning));
+      (iprogress as FormProgress).AddProcessString(message, succeeded ? FormProgress.CommonIcons.OK : FormProgress.CommonIcons.Error,
+        iprogress.GetColor(succeeded ? ProgressColorKind.Normal : ProgressColorKind.Warning));
 
       iprogress.DisplayMode = ProgressDisplayMode.ShowReadyAndCancel;
       StartPlayer();
@@ -341,21 +325,18 @@ namespace DvdAuthoring
       if (!File.Exists(pathDVDNavigatorSD))
         return;
 
-      string outputDir = OutputDirectory;
-      char[] trimChars = new char[1];
-      trimChars[0] = '\\';
       // Trims backslashes from both ends, so a path like "D:\out\" is passed to the player as
       // "D:\out".
-      string p = outputDir.Trim(trimChars);
+      string dvdDirectory = OutputDirectory.Trim('\\');
 
-      string arguments = string.Format(CommonData.StartPlayer3, p, CommonData.StartPlayer6);
+      string arguments = string.Format(CommonData.StartPlayer3, dvdDirectory, CommonData.StartPlayer6);
       if (AfterCreationAction == 1)
         arguments = string.Format(CommonData.StartPlayer1, arguments, CommonData.StartPlayer4);
 
-      Process impl = new Process();
-      impl.StartInfo.FileName = pathDVDNavigatorSD;
-      impl.StartInfo.Arguments = arguments;
-      impl.Start();
+      Process player = new Process();
+      player.StartInfo.FileName = pathDVDNavigatorSD;
+      player.StartInfo.Arguments = arguments;
+      player.Start();
 
       iprogress.HideAndClear();
     }
@@ -364,12 +345,12 @@ namespace DvdAuthoring
     /// The engine reports a fraction from 0 to 1, which is scaled to a percentage; for example 0.42
     /// becomes 42.
     /// </summary>
-    private int OnProgress(double n)
+    private int OnProgress(double progress)
     {
-      n *= 100;
+      progress *= 100;
 
       if (!cancelled)
-        iprogress.SetProgress(n);
+        iprogress.SetProgress(progress);
 
       // Pumps pending UI messages while the native engine runs, so the dialog can redraw and
       // accept a Cancel click.
@@ -378,15 +359,14 @@ namespace DvdAuthoring
       return 0;
     }
 
-    private int OnStatus(int n, int o)
+    private int OnStatus(int status, int error)
     {
-      switch (n)
+      switch (status)
       {
         // Status type 6 is handled as a failure and the second value is logged; every other status
         // is ignored.
         case 6:
-          Exception exc = new Exception("Status type: " + o);
-          OnError(exc);
+          OnError(new Exception("Status type: " + error));
           break;
       }
 
