@@ -21,10 +21,10 @@ namespace AlnoZa.Utils
             public bool Rotated { get; set; }
             public bool IsShown { get; set; }
             public string Lang { get; set; }
-            public CommonAdsUrl(long cs1, long cs2, string url, uint fr, LinkType type, string lang, bool rotated = true)
+            public CommonAdsUrl(long rightHash, long realHash, string url, uint fr, LinkType type, string lang, bool rotated = true)
             {
-                RightHash = cs1;
-                RealHash = cs2;
+                RightHash = rightHash;
+                RealHash = realHash;
                 Url = url;
                 Frequency = fr;
                 Type = type;
@@ -37,7 +37,7 @@ namespace AlnoZa.Utils
         public class BrareniaUrl : CommonAdsUrl
         {
             public string ImageUrl { get; set; }
-            public BrareniaUrl(long cs1, long cs2, string url, string imageUrl, uint fr, LinkType type, string lang, bool rotated = true) : base(cs1, cs2, url, fr, type, lang, rotated)
+            public BrareniaUrl(long rightHash, long realHash, string url, string imageUrl, uint fr, LinkType type, string lang, bool rotated = true) : base(rightHash, realHash, url, fr, type, lang, rotated)
             {
                 ImageUrl = imageUrl;
             }
@@ -45,7 +45,7 @@ namespace AlnoZa.Utils
         public class InternalBrareniaAds : CommonAdsUrl
         {
             public System.Drawing.Image image { get; set; }
-            public InternalBrareniaAds(long cs1, long cs2, string url, System.Drawing.Image im, uint fr, LinkType type, string lang, bool rotated = true) : base(cs1, cs2, url, fr, type, lang, rotated)
+            public InternalBrareniaAds(long rightHash, long realHash, string url, System.Drawing.Image im, uint fr, LinkType type, string lang, bool rotated = true) : base(rightHash, realHash, url, fr, type, lang, rotated)
             {
                 this.image = im;
             }
@@ -214,11 +214,10 @@ namespace AlnoZa.Utils
                                 {
                                     if (!String.IsNullOrEmpty(attr))
                                     {
-                                        int hash = attr.GetHashCode();
-                                        csCs += hash;
+                                        csCs += attr.GetHashCode();
                                     }
                                 }
-                                bool rotated = !String.IsNullOrEmpty(rot) ? rot.Equals("true") ? true : false : true;
+                                bool rotated = !String.IsNullOrEmpty(rot) ? rot.Equals("true") : true;
                                 if (widthInt == 728 && heightInt == 90)
                                 {
                                     bannerLinks.Add(String.IsNullOrEmpty(image) ? new CommonAdsUrl(sumCs, csCs, urlStr, fr, LinkType.Big, lang, rotated) : new BrareniaUrl(sumCs, csCs, urlStr, image, fr, LinkType.Big, lang, rotated));
@@ -301,15 +300,15 @@ namespace AlnoZa.Utils
                             // rot
                             String rot = reader.GetAttribute(Rot_PN);
 
-                            bool rotated = !String.IsNullOrEmpty(rot) ? rot.Equals("true") ? true : false : true;
+                            bool rotated = !String.IsNullOrEmpty(rot) ? rot.Equals("true") : true;
 
                             int csCs = width.ToString().GetHashCode() + height.ToString().GetHashCode() + urlStr.GetHashCode();
                             if (var > 0)
                                 csCs += var.ToString().GetHashCode();
                             if (!String.IsNullOrEmpty(lang))
-                                csCs += lang.ToString().GetHashCode();
+                                csCs += lang.GetHashCode();
                             if (!String.IsNullOrEmpty(rot))
-                                csCs += rot.ToString().GetHashCode();
+                                csCs += rot.GetHashCode();
                             if (width == 728 && height == 90 && !bigBannerLinks.Contains(urlStr))
                             {
                                 whiteList.Add(new CommonAdsUrl(cs, csCs, urlStr, var, LinkType.Big, lang, rotated));
@@ -366,14 +365,14 @@ namespace AlnoZa.Utils
 
         public static InternalBrareniaAds getRandomBrareniaInternalLink()
         {
-            int length = randomizer.Next(brareniaInternalAdsLinks.Count);
+            int index = randomizer.Next(brareniaInternalAdsLinks.Count);
             System.Drawing.Image image = Properties.Resources.donate_en;
 
             String currLang = LocaleUtils.getShortCulture(Thread.CurrentThread.CurrentUICulture.Name);
 
             bool isDe = currLang == "de";
 
-            switch((BrareniaInternalLinkType)length) 
+            switch((BrareniaInternalLinkType)index) 
             {
                 case BrareniaInternalLinkType.Donate: 
                     image = isDe ? Properties.Resources.donate_de : Properties.Resources.donate_en;
@@ -397,12 +396,11 @@ namespace AlnoZa.Utils
 
             uint imageHeight = (uint)(image.Size.Height)/2;
 
-            String link = brareniaInternalAdsLinks[(BrareniaInternalLinkType)length];
+            String link = brareniaInternalAdsLinks[(BrareniaInternalLinkType)index];
             link = String.Format(link, 
                     ( supportedLangForInternalAds.IndexOf(currLang) >= 0 ) ? currLang + "/" : ""
                     );
-            InternalBrareniaAds brareniaLnk = new InternalBrareniaAds(0, 0, link, image, (uint)(100 / brareniaInternalAdsLinks.Count), LinkType.Big, currLang, true);
-            return brareniaLnk;
+            return new InternalBrareniaAds(0, 0, link, image, (uint)(100 / brareniaInternalAdsLinks.Count), LinkType.Big, currLang, true);
         }
 
         public static CommonAdsUrl getRandomBannerLink()
@@ -441,11 +439,11 @@ namespace AlnoZa.Utils
             while (count-- > 0)
             {
                 int rand = randomizer.Next((int)sum);
-                uint count2 = 0;
+                uint frequencySum = 0;
                 foreach (CommonAdsUrl item in lLinks)
                 {
-                    count2 += item.Frequency;
-                    if (rand < count2)
+                    frequencySum += item.Frequency;
+                    if (rand < frequencySum)
                     {
                         if (!item.IsShown || item.Rotated)
                         {
