@@ -148,7 +148,7 @@ namespace AlnoZa.YTConverterAppExt
                 InitControlsValues();
         }
 
-        void cmbCategory_SelectedIndexChanged(object o, EventArgs e)
+        void cmbCategory_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Stores the category index before the preset list is refilled, so the choice is
             // remembered even if filtering throws.
@@ -159,7 +159,6 @@ namespace AlnoZa.YTConverterAppExt
         private void InitControlsValues()
         {
             if (Log.IsTraceEnabled) Log.Trace(Strings.LogInitControlsValues);
-            int n;
             var resources = new ResourceManager(Strings.CommonDataResourceName, typeof(CommonData).Assembly);
             cmbCategory.Items.Clear();
             foreach (var categoryName in presets.Categories)
@@ -172,20 +171,20 @@ namespace AlnoZa.YTConverterAppExt
             }
             // The stored index wins; the current selection is only the default when nothing is
             // stored.
-            n = provider.get<int>(PN.PresetCategory.ToString(), cmbCategory.SelectedIndex);
+            int categoryIndex = provider.get<int>(PN.PresetCategory.ToString(), cmbCategory.SelectedIndex);
 
             if (cmbCategory.Items.Count > 0)
             {
                 // A missing or stale stored index falls back to the first category. With no
                 // categories the index is -1.
-                if (n == -1 || n > cmbCategory.Items.Count - 1)
-                    n = 0;
+                if (categoryIndex == -1 || categoryIndex > cmbCategory.Items.Count - 1)
+                    categoryIndex = 0;
             }
             else
             {
-                n = -1;
+                categoryIndex = -1;
             }
-            cmbCategory.SelectedIndex = n;
+            cmbCategory.SelectedIndex = categoryIndex;
         }
 
         /// <summary>
@@ -231,10 +230,10 @@ namespace AlnoZa.YTConverterAppExt
         {
             if (Log.IsTraceEnabled) Log.Trace(Strings.LogSetPresetComboItems);
             cmbPreset.Items.Clear();
-            foreach (var itemp in items)
+            foreach (var item in items)
             {
                 cmbPreset.Items.Add(new ComboBoxItem<CustomListItem<CustomListItemRow>>(
-                    itemp, itemp[0].Text));
+                    item, item[0].Text));
             }
         }
 
